@@ -11,6 +11,7 @@ using Microsoft.Win32;
 
 using ZALTADOR.Rocket.Features;
 using ZALTADOR.General.Registry;
+using ZALTADOR.General.Utils;
 
 using LogicNP.CryptoLicensing;
 

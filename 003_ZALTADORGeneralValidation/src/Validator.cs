@@ -5,7 +5,6 @@ using Microsoft.Win32;
 
 using ZALTADOR.Rocket;
 using ZALTADOR.Rocket.Features;
-using ZALTADOR.Rocket.Classes;
 
 namespace ZALTADOR.General.Validation
 {

@@ -2,6 +2,7 @@ using ZALTADOR.Client;
 using ZALTADOR.General.Registry;
 using ZALTADOR.General.Updater.Client;
 using ZALTADOR.General.Utils;
+using ZALTADOR.General.Validation;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -24,7 +25,7 @@ namespace UpdateChecker
             Validator.Context = ZALTADORRegistry.Context;
 
             // A failed check ends the program without any message from this method.
-            if (!Validator.Validate())
+            if (!Validator.ValidateLicense(false))
                 return;
 
             // A pending test update takes priority over the server check; when its marker file
