@@ -25,7 +25,7 @@ namespace Tests
             Dispose();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             string config = ZALTADORRegistry.ConfigFilePath;
             foreach (string file in new[] { "licence.txt", "licenceHistory.dat", "lastUpdateCheck.txt", Path.Combine("logs", "invalidLicences.txt") })

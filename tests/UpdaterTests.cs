@@ -6,7 +6,7 @@ using ZALTADOR.General.Updater.Client;
 
 namespace Tests
 {
-    public class UpdaterTests : MachineState, IDisposable
+    public class UpdaterTests : MachineState
     {
         readonly string server = Path.Combine(Path.GetTempPath(), "update-server-" + Guid.NewGuid());
         readonly string updates = Path.Combine(ZALTADORRegistry.AppPath, "Updates");
@@ -20,14 +20,14 @@ namespace Tests
             return new Updater();
         }
 
-        void IDisposable.Dispose()
+        public override void Dispose()
         {
             UpdateChecker.Properties.Settings.Default.Reload();
             if (Directory.Exists(server))
                 Directory.Delete(server, true);
             if (Directory.Exists(updates))
                 Directory.Delete(updates, true);
-            Dispose();
+            base.Dispose();
         }
 
         [Fact]

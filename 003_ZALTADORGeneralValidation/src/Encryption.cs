@@ -48,8 +48,6 @@ namespace ZALTADOR.General.Utils
             using (Aes aes = CreateAes(password))
             {
                 byte[] iv = new byte[aes.BlockSize / 8];
-                if (data.Length < iv.Length)
-                    throw new CryptographicException("The text is too short to hold encrypted data.");
                 Array.Copy(data, iv, iv.Length);
                 aes.IV = iv;
                 using (ICryptoTransform decryptor = aes.CreateDecryptor())

@@ -74,7 +74,7 @@ namespace ZALTADOR.General.Updater.Client
                 using (WebClient client = new WebClient())
                 {
                     foreach (string file in files)
-                        client.DownloadFile(new Uri(server, file), Path.Combine(updates, Path.GetFileName(file)));
+                        client.DownloadFile(new Uri(server, file), Path.Combine(updates, file));
                 }
                 return true;
             }
