@@ -53,7 +53,7 @@ namespace UpdateChecker
             // Always true, so the "no updates" message is always shown when the check finds
             // nothing.
             bool userInteract = true;
-            Updater updater = new ZALTADOR.General.Updater.Client.Updater();
+            Updater updater = new Updater();
 
             // The timestamp is written only after a successful download or when no updates are
             // found; a failed download leaves it unchanged.
